@@ -55,6 +55,7 @@ namespace SystemSpeechNET {
             static bool logSw = false;
             //ログ出力のエンコード
             static string codeName = "UTF-8";
+            static SpeechNETClass() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
             static Encoding logEncode = Encoding.GetEncoding(codeName);
 
             //解析途中結果リスト
