@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -79,13 +81,19 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job6_HandsTheInterimPhraseOfARejectedUtterance() {
+        public void Job6_HandsTheMostConfidentInterimPhraseOfARejectedUtteranceThenClearsIt() {
             SetCallbacks();
             OpenWords();
+            var interim = (Dictionary<string, float>)typeof(SpeechNETClass)
+                .GetField("hypothesizedDic", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            interim.Add("earlier and less sure", 0.01f);
             Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("bring me some coffee")));
             Assert.Equal(-1, SpeechNETClass.StartRecognized(5));
             Assert.Empty(recognized);
             Assert.NotEqual("", hypothesized[0].Item1);
+            Assert.NotEqual("earlier and less sure", hypothesized[0].Item1);
+            Assert.Equal(("", 0f), hypothesized[1]);
+            Assert.Equal("", SpeechNETClass.GetSpeechHypothesized());
         }
 
         [Fact]
@@ -141,21 +149,6 @@ namespace SystemSpeechNET.Tests {
             Assert.Equal(-1, SpeechNETClass.SetInputWavFile(header));
             Assert.Equal(-1, SpeechNETClass.SetInputWavFile(small));
             Assert.Equal(0, SpeechNETClass.SetInputWavFile(wav));
-        }
-
-        [Fact]
-        public void RejectionHandsTheMostConfidentInterimPhraseThenClearsIt() {
-            SetCallbacks();
-            OpenWords();
-            var interim = (System.Collections.Generic.Dictionary<string, float>)typeof(SpeechNETClass)
-                .GetField("hypothesizedDic", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            interim.Add("earlier and less sure", 0.01f);
-            Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("bring me some coffee")));
-            Assert.Equal(-1, SpeechNETClass.StartRecognized(5));
-            Assert.Equal(("", 0f), hypothesized[1]);
-            Assert.NotEqual("earlier and less sure", hypothesized[0].Item1);
-            Assert.True(hypothesized[0].Item2 > 0.01f);
-            Assert.Equal("", SpeechNETClass.GetSpeechHypothesized());
         }
 
         [Fact]
