@@ -60,6 +60,8 @@ namespace SystemSpeechNET {
 
             //解析途中結果リスト
             static Dictionary<string, float> hypothesizedDic = new Dictionary<string, float>();
+            //解析結果と解析途中結果リストの排他用
+            static object lockObj = new object();
 
             //解析結果の戻り送り用Delegate宣言
             public delegate void JavaHypothesizedCallBack(ref string text, ref float confidence);
@@ -274,16 +276,18 @@ namespace SystemSpeechNET {
                     float confidence = result.Confidence;
                     WriteLog("  候補対象語句 : " + txt);
                     WriteLog("  信頼性 スコア: " + confidence.ToString());
-                    if (!hypothesizedDic.ContainsKey(txt)) {
-                        hypothesizedDic.Add(txt, confidence);
-                    }
-                    else {
-                        // Each phrase keeps only its highest confidence across hypotheses. A lower
-                        // score for the same text leaves the stored value unchanged. For example,
-                        // scores of 0.4 and then 0.7 keep 0.7, and a later 0.5 changes nothing.
-                        if (hypothesizedDic[txt] < confidence) {
-                            hypothesizedDic.Remove(txt);
+                    lock (lockObj) {
+                        if (!hypothesizedDic.ContainsKey(txt)) {
                             hypothesizedDic.Add(txt, confidence);
+                        }
+                        else {
+                            // Each phrase keeps only its highest confidence across hypotheses. A lower
+                            // score for the same text leaves the stored value unchanged. For example,
+                            // scores of 0.4 and then 0.7 keep 0.7, and a later 0.5 changes nothing.
+                            if (hypothesizedDic[txt] < confidence) {
+                                hypothesizedDic.Remove(txt);
+                                hypothesizedDic.Add(txt, confidence);
+                            }
                         }
                     }
                 }
@@ -296,7 +300,9 @@ namespace SystemSpeechNET {
                 RejectedCallBack();
                 // The best candidate has to be handed over before clearing, because the callback
                 // reads the dictionary.
-                hypothesizedDic.Clear();
+                lock (lockObj) {
+                    hypothesizedDic.Clear();
+                }
             }
 
             //信頼性の低い語句を解析から拒否CallBack
@@ -304,13 +310,15 @@ namespace SystemSpeechNET {
                 if (javaHypothesizedFunc != null) {
                     string data = "";
                     float confidence = 0f;
-                    if (hypothesizedDic.Count > 0) {
-                        // Picks the alternate with the highest confidence seen since the last
-                        // clear. On a tie, OrderByDescending is stable, so the entry enumerated
-                        // first wins.
-                        var array = hypothesizedDic.OrderByDescending(x => x.Value).First();
-                        data = array.Key;
-                        confidence = array.Value;
+                    lock (lockObj) {
+                        if (hypothesizedDic.Count > 0) {
+                            // Picks the alternate with the highest confidence seen since the last
+                            // clear. On a tie, OrderByDescending is stable, so the entry enumerated
+                            // first wins.
+                            var array = hypothesizedDic.OrderByDescending(x => x.Value).First();
+                            data = array.Key;
+                            confidence = array.Value;
+                        }
                     }
                     // The host is called even when nothing was hypothesized, with an empty string
                     // and a confidence of zero.
@@ -322,24 +330,26 @@ namespace SystemSpeechNET {
             //文字列と信頼性スコアの情報を使用
             private static void RecogEngine_SpeechRecognized(object sender, SpeechRecognizedEventArgs e) {
                 string txt = e.Result.Text.Trim();
-                if (!string.IsNullOrEmpty(txt)) {
-                    // Without a recognized callback, each final result is appended to the text not
-                    // yet collected, and a line break is added after it. GetSpeechRecognized then
-                    // trims and clears that text.
-                    string result = recognizedStr + txt;
-                    WriteLog(string.Format("解析結果({0}):[{1}]", result.Length, result));
-                    if (javaRecognizedFunc != null) {
-                        int length = result.Length;
-                        // Both arguments are passed by ref, and the callback's changes to result
-                        // and length are not read afterwards.
-                        javaRecognizedFunc(ref result, ref length);
-                        // The buffer is emptied only when a callback received the text. Results
-                        // that accumulated before the callback was set are delivered as a prefix
-                        // of this result.
-                        recognizedStr = "";
-                    }
-                    else {
-                        recognizedStr = result + Environment.NewLine;
+                lock (lockObj) {
+                    if (!string.IsNullOrEmpty(txt)) {
+                        // Without a recognized callback, each final result is appended to the text not
+                        // yet collected, and a line break is added after it. GetSpeechRecognized then
+                        // trims and clears that text.
+                        string result = recognizedStr + txt;
+                        WriteLog(string.Format("解析結果({0}):[{1}]", result.Length, result));
+                        if (javaRecognizedFunc != null) {
+                            int length = result.Length;
+                            // Both arguments are passed by ref, and the callback's changes to result
+                            // and length are not read afterwards.
+                            javaRecognizedFunc(ref result, ref length);
+                            // The buffer is emptied only when a callback received the text. Results
+                            // that accumulated before the callback was set are delivered as a prefix
+                            // of this result.
+                            recognizedStr = "";
+                        }
+                        else {
+                            recognizedStr = result + Environment.NewLine;
+                        }
                     }
                 }
             }
@@ -401,7 +411,9 @@ namespace SystemSpeechNET {
             public static int OpenEngine(bool mode) {
                 // Stale hypotheses from a previous session must not reach the first rejected
                 // callback.
-                hypothesizedDic.Clear();
+                lock (lockObj) {
+                    hypothesizedDic.Clear();
+                }
                 if (engine != null) {
                     WriteLog("Open済みの解析エンジンを閉じて再Openします");
                     // Reopening releases the old engine and its handlers, so events are never
@@ -527,7 +539,9 @@ namespace SystemSpeechNET {
                     if (ret == null) {
                         WriteLog("StartRecognized 音声解析エラー");
                         RejectedCallBack();
-                        hypothesizedDic.Clear();
+                        lock (lockObj) {
+                            hypothesizedDic.Clear();
+                        }
                         return -1;
                     }
                 }
@@ -558,21 +572,25 @@ namespace SystemSpeechNET {
 
             //聴取結果取得
             public static string GetSpeechRecognized() {
-                string ret = recognizedStr.Trim();
-                recognizedStr = "";
-                return ret;
+                lock (lockObj) {
+                    string ret = recognizedStr.Trim();
+                    recognizedStr = "";
+                    return ret;
+                }
             }
 
             //処理途中語句取得
             public static string GetSpeechHypothesized() {
-                if (hypothesizedDic.Count < 1) {
-                    return "";
+                lock (lockObj) {
+                    if (hypothesizedDic.Count < 1) {
+                        return "";
+                    }
+                    // This returns the highest-confidence interim phrase and resets the list, so each
+                    // interim phrase is delivered at most once.
+                    var data = hypothesizedDic.OrderByDescending(x => x.Value).First().Key;
+                    hypothesizedDic.Clear();
+                    return data;
                 }
-                // This returns the highest-confidence interim phrase and resets the list, so each
-                // interim phrase is delivered at most once.
-                var data = hypothesizedDic.OrderByDescending(x => x.Value).First().Key;
-                hypothesizedDic.Clear();
-                return data;
             }
 
             //Hypotheized CallBack関数設定
