@@ -351,6 +351,9 @@ namespace SystemSpeechNET {
                             recognizedStr = result + Environment.NewLine;
                         }
                     }
+                    // The interim phrases of a finished utterance must not reach a later rejected
+                    // callback.
+                    hypothesizedDic.Clear();
                 }
             }
 

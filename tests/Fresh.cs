@@ -35,6 +35,10 @@ namespace SystemSpeechNET.Tests {
             Directory.Delete(dir, true);
         }
 
+        //SpeechNETClassの解析途中結果リスト
+        protected static Dictionary<string, float> Interim => (Dictionary<string, float>)typeof(SpeechNETClass)
+            .GetField("hypothesizedDic", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
         protected void SetCallbacks() {
             SpeechNETClass.SetRecognizedCallbackFunc(Marshal.GetFunctionPointerForDelegate(onRecognized));
             SpeechNETClass.SetHypothesizedCallBackFunc(Marshal.GetFunctionPointerForDelegate(onHypothesized));

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -84,14 +82,13 @@ namespace SystemSpeechNET.Tests {
         public void Job6_HandsTheMostConfidentInterimPhraseOfARejectedUtteranceThenClearsIt() {
             SetCallbacks();
             OpenWords();
-            var interim = (Dictionary<string, float>)typeof(SpeechNETClass)
-                .GetField("hypothesizedDic", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            interim.Add("earlier and less sure", 0.01f);
-            Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("bring me some coffee")));
+            Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("open the door", "bring me some coffee")));
+            Assert.Equal(0, SpeechNETClass.StartRecognized(5));
+            Interim.Add("earlier and less sure", 0.01f);
             Assert.Equal(-1, SpeechNETClass.StartRecognized(5));
-            Assert.Empty(recognized);
-            Assert.NotEqual("", hypothesized[0].Item1);
-            Assert.NotEqual("earlier and less sure", hypothesized[0].Item1);
+            Assert.Equal(new[] { "open the door" }, recognized);
+            //認識済みの発話の途中結果は渡さない
+            Assert.DoesNotMatch("^$|^open|^earlier", hypothesized[0].Item1);
             Assert.Equal(("", 0f), hypothesized[1]);
             Assert.Equal("", SpeechNETClass.GetSpeechHypothesized());
         }
@@ -170,7 +167,10 @@ namespace SystemSpeechNET.Tests {
             Assert.Equal(0, SpeechNETClass.StartRecognized(5));
             Assert.Equal("open the door" + Environment.NewLine + "close the window", SpeechNETClass.GetSpeechRecognized());
             Assert.Equal("", SpeechNETClass.GetSpeechRecognized());
-            Assert.NotEqual("", SpeechNETClass.GetSpeechHypothesized());
+            Assert.Equal("", SpeechNETClass.GetSpeechHypothesized());
+            Interim.Add("turn on", 0.5f);
+            Interim.Add("turn on the light", 0.9f);
+            Assert.Equal("turn on the light", SpeechNETClass.GetSpeechHypothesized());
             Assert.Equal("", SpeechNETClass.GetSpeechHypothesized());
         }
 
