@@ -221,7 +221,6 @@ namespace SystemSpeechNET {
                         // the dictation fallback.
                         choices.Add(new string[] { cmd });
                     }
-                    Grammar gramData = new Grammar(choices.ToGrammarBuilder());
                     engine.LoadGrammar(new Grammar(choices.ToGrammarBuilder()));
                     WriteLog(String.Format("{0}を文法ファイルとして解析します", grmName));
                 }
