@@ -314,9 +314,9 @@ namespace SystemSpeechNET {
                             // Picks the alternate with the highest confidence seen since the last
                             // clear. On a tie, OrderByDescending is stable, so the entry enumerated
                             // first wins.
-                            var array = hypothesizedDic.OrderByDescending(x => x.Value).First();
-                            data = array.Key;
-                            confidence = array.Value;
+                            var best = hypothesizedDic.OrderByDescending(x => x.Value).First();
+                            data = best.Key;
+                            confidence = best.Value;
                         }
                     }
                     // The host is called even when nothing was hypothesized, with an empty string
@@ -596,17 +596,17 @@ namespace SystemSpeechNET {
             }
 
             //Hypotheized CallBack関数設定
-            public static void SetHypothesizedCallBackFunc(IntPtr hWnd) {
+            public static void SetHypothesizedCallBackFunc(IntPtr funcPtr) {
                 // The pointer must be an unmanaged function pointer that matches the delegate
                 // signature. Passing IntPtr.Zero throws ArgumentNullException.
-                javaHypothesizedFunc = (JavaHypothesizedCallBack)Marshal.GetDelegateForFunctionPointer(hWnd, typeof(JavaHypothesizedCallBack));
+                javaHypothesizedFunc = (JavaHypothesizedCallBack)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(JavaHypothesizedCallBack));
             }
 
             //Recognized CallBack関数設定
-            public static void SetRecognizedCallbackFunc(IntPtr hWnd) {
+            public static void SetRecognizedCallbackFunc(IntPtr funcPtr) {
                 // The host must keep the native function alive for as long as the engine can raise
                 // events, because the delegate calls it directly.
-                javaRecognizedFunc = (JavaRecognizedCallBack)Marshal.GetDelegateForFunctionPointer(hWnd, typeof(JavaRecognizedCallBack));
+                javaRecognizedFunc = (JavaRecognizedCallBack)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(JavaRecognizedCallBack));
             }
         }
     }
