@@ -8,12 +8,12 @@ using Xunit;
 using static SystemSpeechNET.SpeechNetHost;
 
 namespace SystemSpeechNET.Tests {
-    public class JobTests : Fresh {
+    public class SpeechNETClassTests : Fresh {
         [DllImport("libc")]
         private static extern int dup2(int oldfd, int newfd);
 
         [Fact]
-        public void Job1_SwitchesFromDictationToTheWordList() {
+        public void SwitchesFromDictationToTheWordList() {
             WriteGrammar("Grammar.txt", "open the door", "close the window");
             Assert.Equal(0, SpeechNETClass.OpenEngine(false));
             Assert.Equal(0, SpeechNETClass.SetDictationType(true));
@@ -23,7 +23,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job2_RecognizesOneUtteranceFromAWavFile() {
+        public void RecognizesOneUtteranceFromAWavFile() {
             OpenWords();
             Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("close the window")));
             Assert.Equal(0, SpeechNETClass.StartRecognized(5));
@@ -31,7 +31,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job3_RecognizesInTheBackgroundOnceOrOnAndOn() {
+        public void RecognizesInTheBackgroundOnceOrOnAndOn() {
             SetCallbacks();
             OpenWords();
             string both = Wav("open the door", "close the window");
@@ -56,7 +56,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job4_RecognizesFromTheDefaultMicrophone() {
+        public void RecognizesFromTheDefaultMicrophone() {
             string raw = Path.Combine(dir, "door.raw");
             File.WriteAllBytes(raw, File.ReadAllBytes(Wav("open the door")).Skip(44).ToArray());
             using (var handle = File.OpenHandle(raw)) {
@@ -69,7 +69,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job5_HandsTheResultToTheRecognizedCallback() {
+        public void HandsTheResultToTheRecognizedCallback() {
             SetCallbacks();
             OpenWords();
             Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("turn on the light")));
@@ -79,7 +79,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job6_HandsTheMostConfidentInterimPhraseOfARejectedUtteranceThenClearsIt() {
+        public void HandsTheMostConfidentInterimPhraseOfARejectedUtteranceThenClearsIt() {
             SetCallbacks();
             OpenWords();
             Assert.Equal(0, SpeechNETClass.SetInputWavFile(Wav("open the door", "bring me some coffee")));
@@ -94,7 +94,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job7_LogsToTheNamedFileInTheChosenEncodingOrNotAtAll() {
+        public void LogsToTheNamedFileInTheChosenEncodingOrNotAtAll() {
             SpeechNETClass.SetLogEncode("Shift_JIS", dir);
             SpeechNETClass.SetLogName("run.log");
             SpeechNETClass.OpenEngine(false);
@@ -107,7 +107,7 @@ namespace SystemSpeechNET.Tests {
         }
 
         [Fact]
-        public void Job8_CallsOnAClosedEngineReturnMinusOne() {
+        public void CallsOnAClosedEngineReturnMinusOne() {
             OpenWords();
             SpeechNETClass.CloseEngine();
             Assert.Equal(-1, SpeechNETClass.SetDictationType(false));
